@@ -1,0 +1,9 @@
+namespace Apollo
+{
+	/// <summary>
+	/// All the directory trees, as QueryAllHandler receives them.
+	/// </summary>
+	public class TreeCollection
+	{
+	}
+}
