@@ -139,14 +139,16 @@ namespace Tests
             gcloud_stub_send_result_struct(id, "OnResultStruct", new byte[] { 0, 1 }, 2);
             gcloud_stub_send_result_struct_buffer(id, "OnResultStructBuffer", null, 0, text, text.Length);
             gcloud_stub_send_result_struct_buffer(id, "OnResultStructBuffer", new byte[] { 0 }, 1, text, text.Length);
+            gcloud_stub_send_buffer(id, "OnBuffer", null, 0);
             gcloud_stub_send_message(id, "OnMessage", "last");
 
             Assert.Equal(new[]
             {
                 "result-struct InnerError",
                 "result-struct Unknown",
+                "buffer ",
                 "message last"
-            }, WaitFor(receiver, 3));
+            }, WaitFor(receiver, 4));
         }
     }
 }

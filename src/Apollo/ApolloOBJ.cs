@@ -257,9 +257,12 @@ namespace Apollo
                     null, new Type[] { typeof(byte[]) }, null);
                 if (methodInfo != null)
                 {
-                    // A len of 0 gives the handler an empty array.
+                    // A null or empty buffer gives the handler a zero-filled array of len bytes.
                     byte[] data = new byte[len];
-                    Marshal.Copy(buffer, data, 0, len);
+                    if (buffer != System.IntPtr.Zero && len > 0)
+                    {
+                        Marshal.Copy(buffer, data, 0, len);
+                    }
                     methodInfo.Invoke(bc, new object[] { data });
                 }
             }
