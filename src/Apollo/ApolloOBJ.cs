@@ -167,7 +167,7 @@ namespace Apollo
         /// Only this callback checks the id first. The other callbacks index the map directly, and
         /// an unknown id throws KeyNotFoundException there.
         /// </summary>
-        [MonoPInvokeCallback(typeof(ApolloSendResultDelegate))]
+        [MonoPInvokeCallback(typeof(ApolloSendMessageDelegate))]
         private static void onSendMessage(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, [MarshalAs(UnmanagedType.LPStr)] string param)
         {
             if (!Ins.MapObjects.ContainsKey(objectId))
