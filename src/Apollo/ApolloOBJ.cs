@@ -170,12 +170,17 @@ namespace Apollo
         [MonoPInvokeCallback(typeof(ApolloSendMessageDelegate))]
         private static void onSendMessage(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, [MarshalAs(UnmanagedType.LPStr)] string param)
         {
-            if (!Ins.MapObjects.ContainsKey(objectId))
+            // The map is read under the same lock that RegApolloOBJ writes it under.
+            ApolloOBJ bc;
+            lock (Ins)
             {
-                return;
-            }
+                if (!Ins.MapObjects.ContainsKey(objectId))
+                {
+                    return;
+                }
 
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null && function != null)
             {
                 // Looks up the handler by the exact name the library sends and a single string
@@ -193,7 +198,11 @@ namespace Apollo
         [MonoPInvokeCallback(typeof(ApolloSendResultDelegate))]
         private static void onSendResult(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, int result)
         {
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+            ApolloOBJ bc;
+            lock (Ins)
+            {
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null && function != null)
             {
                 var methodInfo = bc.GetType().GetMethod(function,
@@ -208,7 +217,11 @@ namespace Apollo
         [MonoPInvokeCallback(typeof(ApolloSendResultStructDelegate))]
         private static void onSendResultStruct(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, System.IntPtr resultBuffer, int resultLen)
         {
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+            ApolloOBJ bc;
+            lock (Ins)
+            {
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null && function != null)
             {
                 var methodInfo = bc.GetType().GetMethod(function,
@@ -234,7 +247,11 @@ namespace Apollo
         [MonoPInvokeCallback(typeof(ApolloSendStructDelegate))]
         private static void onSendStruct(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, System.IntPtr param)
         {
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+            ApolloOBJ bc;
+            lock (Ins)
+            {
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null && function != null)
             {
                 var methodInfo = bc.GetType().GetMethod(function,
@@ -249,7 +266,11 @@ namespace Apollo
         [MonoPInvokeCallback(typeof(ApolloSendBufferDelegate))]
         private static void onSendBuffer(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, System.IntPtr buffer, int len)
         {
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+            ApolloOBJ bc;
+            lock (Ins)
+            {
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null && function != null)
             {
                 var methodInfo = bc.GetType().GetMethod(function,
@@ -270,7 +291,11 @@ namespace Apollo
         [MonoPInvokeCallback(typeof(ApolloSendResultBufferDelegate))]
         private static void onSendResultBuffer(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, int result, System.IntPtr buffer, int len)
         {
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+            ApolloOBJ bc;
+            lock (Ins)
+            {
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null && function != null)
             {
                 var methodInfo = bc.GetType().GetMethod(function,
@@ -292,7 +317,11 @@ namespace Apollo
         [MonoPInvokeCallback(typeof(ApolloSendResultStructBufferDelegate))]
         private static void onSendResultStructBuffer(ulong objectId, [MarshalAs(UnmanagedType.LPStr)] string function, System.IntPtr resultBuffer, int resultLen, System.IntPtr buffer, int len)
         {
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+            ApolloOBJ bc;
+            lock (Ins)
+            {
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null && function != null)
             {
                 var methodInfo = bc.GetType().GetMethod(function,
@@ -328,7 +357,11 @@ namespace Apollo
         private static void onSendVoidMethod(ulong objectId, int methodId)
         {
 
-            ApolloOBJ bc = Ins.MapObjects[objectId];
+            ApolloOBJ bc;
+            lock (Ins)
+            {
+                bc = Ins.MapObjects[objectId];
+            }
             if (bc != null)
             {
                 bc.PerformVoidMethodWithId(methodId);
