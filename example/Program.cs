@@ -102,8 +102,6 @@ namespace Example
             Console.WriteLine("Read back: cmdId " + (DirCmd)head.cmdId + ", bodyLen " + head.bodyLen + ", magic 0x" + head.magic.ToString("X")
                 + ", zone_type " + req.zone_type + ", client_version " + req.client_version);
 
-            // The manager's pump thread never ends, so the process is ended here.
-            Environment.Exit(0);
             return 0;
         }
     }

@@ -1,8 +1,8 @@
 /*
  * Stand-in for the native gcloud client library, which can't be had here. It holds only what
- * ApolloOBJManager imports (the callback setters, the UI update pump and gcloud_init) and, for the
- * library's own events, one gcloud_stub_send_* function per callback form, which the example and
- * the tests call to raise that callback.
+ * ApolloOBJManager imports (the callback setters, the UI update pump, gcloud_init and gcloud_quit)
+ * and, for the library's own events, one gcloud_stub_send_* function per callback form, which the
+ * example and the tests call to raise that callback.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -78,6 +78,15 @@ static void *copy_buffer(const void *data, int len)
     return copy;
 }
 
+static void free_event(struct event *e)
+{
+    free(e->function);
+    free(e->param);
+    free(e->first);
+    free(e->second);
+    free(e);
+}
+
 static void deliver(struct event *e)
 {
     switch (e->form) {
@@ -107,11 +116,7 @@ static void deliver(struct event *e)
         if (on_void_method) on_void_method(e->object_id, e->value);
         break;
     }
-    free(e->function);
-    free(e->param);
-    free(e->first);
-    free(e->second);
-    free(e);
+    free_event(e);
 }
 
 /* Queues the event once UI update is enabled; before that it is delivered at once. */
@@ -211,6 +216,23 @@ int gcloud_init(const unsigned char *data, int len)
     free(plugin);
     free(key);
     return ok ? 0 : 1;
+}
+
+/* Drops the callbacks that still wait, so none is delivered after it, and prints that it quit. */
+void gcloud_quit(void)
+{
+    struct event *e;
+    pthread_mutex_lock(&queue_lock);
+    e = queue_head;
+    queue_head = queue_tail = NULL;
+    pthread_mutex_unlock(&queue_lock);
+    while (e) {
+        struct event *next = e->next;
+        free_event(e);
+        e = next;
+    }
+    printf("gcloud_quit\n");
+    fflush(stdout);
 }
 
 void gcloud_stub_send_message(uint64_t object_id, const char *function, const char *param)

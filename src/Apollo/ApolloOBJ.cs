@@ -98,16 +98,30 @@ namespace Apollo
             setApolloSendResultStructBufferCallback(pOnSendResultStructBuffer);
             setApolloSendVoidMethodCallback(pOnSendVoidMethod);
 
-            // This loop never exits. It calls the native update about every 10 ms.
+            // This loop calls the native update about every 10 ms until the process exits. Its
+            // thread is a background one, so it does not keep the process alive; at exit the loop
+            // stops and the library is quit.
+            bool quitting = false;
             Thread thread = new Thread(() =>
             {
-                while (true)
+                while (!Volatile.Read(ref quitting))
                 {
                     abase_target_unity_update();
                     Thread.Sleep(10);
                 }
             });
+            thread.IsBackground = true;
             thread.Start();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                Volatile.Write(ref quitting, true);
+                // An exit called from a handler on the loop's own thread can't wait for it.
+                if (Thread.CurrentThread != thread)
+                {
+                    thread.Join();
+                }
+                gcloud_quit();
+            };
         }
 
         private static ApolloOBJManager ins = null;
