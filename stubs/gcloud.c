@@ -154,14 +154,21 @@ void abase_target_unity_enable_ui_update(void)
     pthread_mutex_unlock(&queue_lock);
 }
 
-/* Delivers, in order and on the calling thread, every callback that waits. */
-void abase_target_unity_update(void)
+/* Empties the queue and hands back what it held, in order. */
+static struct event *take_queue(void)
 {
     struct event *e;
     pthread_mutex_lock(&queue_lock);
     e = queue_head;
     queue_head = queue_tail = NULL;
     pthread_mutex_unlock(&queue_lock);
+    return e;
+}
+
+/* Delivers, in order and on the calling thread, every callback that waits. */
+void abase_target_unity_update(void)
+{
+    struct event *e = take_queue();
     while (e) {
         struct event *next = e->next;
         deliver(e);
@@ -221,11 +228,7 @@ int gcloud_init(const unsigned char *data, int len)
 /* Drops the callbacks that still wait, so none is delivered after it, and prints that it quit. */
 void gcloud_quit(void)
 {
-    struct event *e;
-    pthread_mutex_lock(&queue_lock);
-    e = queue_head;
-    queue_head = queue_tail = NULL;
-    pthread_mutex_unlock(&queue_lock);
+    struct event *e = take_queue();
     while (e) {
         struct event *next = e->next;
         free_event(e);
