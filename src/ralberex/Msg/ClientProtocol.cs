@@ -33,7 +33,7 @@ namespace ralberex.Msg
                 {
                     bw.Write(IPAddress.HostToNetworkOrder(body == null ? 0 : body.Length));
                     bw.Write(IPAddress.HostToNetworkOrder((Int32)cmdId));
-                    bw.Write(IPAddress.HostToNetworkOrder((Int32)zoneId));
+                    bw.Write(IPAddress.HostToNetworkOrder(zoneId));
                     bw.Write(IPAddress.HostToNetworkOrder((Int16)format));
                     bw.Write(IPAddress.HostToNetworkOrder((Int32)serial));
                     bw.Write(IPAddress.HostToNetworkOrder((Int32)MessageId));
@@ -64,7 +64,7 @@ namespace ralberex.Msg
                     // decodes the big-endian fields here.
                     head.bodyLen = (uint)IPAddress.HostToNetworkOrder(br.ReadInt32());
                     head.cmdId = (uint)IPAddress.HostToNetworkOrder(br.ReadInt32());
-                    head.zoneId = (int)IPAddress.HostToNetworkOrder(br.ReadInt32());
+                    head.zoneId = IPAddress.HostToNetworkOrder(br.ReadInt32());
                     head.format = (ClientHeadFormatType)IPAddress.HostToNetworkOrder(br.ReadInt16());
                     head.serial = (uint)IPAddress.HostToNetworkOrder(br.ReadInt32());
                     head.MessageId = (uint)IPAddress.HostToNetworkOrder(br.ReadInt32());
